@@ -184,10 +184,16 @@ namespace KNmRtranBD.Tests
         }
 
         [Fact]
-        public void ActualizarSalidas_y_AsignaEmpresa_llegan_al_servidor()
+        public void ActualizarSalidas_llega_al_servidor()
         {
             Login();
             Cliente.ActualizarSalidas("PROG01");
+        }
+
+        [Fact]
+        public void AsignaEmpresa_llega_al_servidor()
+        {
+            Login();
             Cliente.AsignaEmpresa(new object[] { "EMP01" });
         }
 
