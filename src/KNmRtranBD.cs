@@ -108,6 +108,8 @@ namespace KNmRtranBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<KNmRtranBD.ServiceReference.IKNmRtranWCF>(valueA, valueB).Channel;
         }
 
@@ -127,12 +129,11 @@ namespace KNmRtranBD
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return result == null ? DBNull.Value : result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
                 
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result == null ? DBNull.Value : result;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
                 { throw new COMException(e.GetType().FullName + e.Message); }
@@ -318,13 +319,13 @@ namespace KNmRtranBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
                 { throw new COMException(e.Message); }
@@ -479,19 +480,11 @@ namespace KNmRtranBD
 
                 return lnResult;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
 
-                object[] lvpData = (object[])pDataIN;
-                int lnResult;
-                object[] lvpdtoOut;
-
-                lnResult = com.EjecutarSQL(lvpData, out lvpdtoOut, out pStError);
-
-                pDataOUT = lvpdtoOut;
-
-                return lnResult;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
                 { throw new COMException(e.GetType().FullName + "  " + e.Message); }

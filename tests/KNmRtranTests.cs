@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using KNmRtranBD.Stubs;
 using Xunit;
 
@@ -57,6 +59,16 @@ namespace KNmRtranBD.Tests
             int lnErrors;
             foreach (string lvRecord in records)
                 Proveedor.AS_ApplyUpdates(provider, lvRecord, 0, out lnErrors, ref g_owner);
+        }
+
+        // El servidor atiende la próxima llamada por el canal abierto cuando esta ya ha expirado
+        void Expirar()
+        {
+            ((IContextChannel)typeof(KNmRtran).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g_rtran)).OperationTimeout = TimeSpan.FromMilliseconds(300);
+            object lvEstado = typeof(KNmRtranService).GetField("g_providers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            ManualResetEvent lvTomado = new ManualResetEvent(false);
+            new Thread(() => { lock (lvEstado) { lvTomado.Set(); Thread.Sleep(1000); } }).Start();
+            lvTomado.WaitOne();
         }
 
         void Reiniciar()
@@ -121,6 +133,10 @@ namespace KNmRtranBD.Tests
             int lnErrors;
             Assert.Equal(DBNull.Value, Proveedor.AS_ApplyUpdates("Cambios", "d", 0, out lnErrors, ref g_owner));
             Assert.Equal(0, lnErrors);
+            Assert.Equal("d", Proveedor.AS_RowRequest("Cambios", 0, 0, ref g_owner));
+
+            Expirar();
+            Assert.Throws<COMException>(() => Proveedor.AS_ApplyUpdates("Cambios", "e", 0, out lnErrors, ref g_owner));
             Assert.Equal("d", Proveedor.AS_RowRequest("Cambios", 0, 0, ref g_owner));
         }
 
@@ -226,6 +242,10 @@ namespace KNmRtranBD.Tests
 
             Assert.Equal(1, Cliente.EjecutarSQL(new object[] { "SELEC 1" }, out lvOut, out lvError));
             Assert.Contains("syntax error", lvError);
+
+            Expirar();
+            Assert.Throws<COMException>(() => Cliente.EjecutarSQL(new object[] { "SELECT 1" }, out lvOut, out lvError));
+            Assert.Equal(0, Cliente.EjecutarSQL(new object[] { "SELECT 1" }, out lvOut, out lvError));
         }
 
         [Fact]
