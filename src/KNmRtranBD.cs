@@ -84,8 +84,8 @@ namespace KNmRtranBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_Servidor;
+        string g_Servicio;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         // Constructor
@@ -96,7 +96,7 @@ namespace KNmRtranBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Servicio);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -106,8 +106,8 @@ namespace KNmRtranBD
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = valueA;
+            g_Servicio = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<KNmRtranBD.ServiceReference.IKNmRtranWCF>(valueA, valueB).Channel;

@@ -2,13 +2,13 @@ using System.ServiceModel;
 
 namespace KactusDiscovery
 {
-    // Opens a WCF client channel of contract T to the application server at net.tcp://{valueA}/{valueB},
-    // valueA being the server's host:port and valueB the service's name.
+    // Opens a WCF client channel of contract T to the application server at net.tcp://{servidor}/{servicio},
+    // servidor being the server's host:port and servicio the service's name.
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string servicio)
         {
-            ChannelFactory<T> lvFactory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            ChannelFactory<T> lvFactory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + servidor + "/" + servicio));
             Channel = lvFactory.CreateChannel();
         }
 
