@@ -417,10 +417,7 @@ namespace KNmRtranBD
             try
             {
                 object[] lvpData = (object[])pDataIN;
-                int lnResult;
-                lnResult = com.GenerarRMT(lvpData);
-
-                return lnResult;
+                return com.GenerarRMT(lvpData);
             }
             catch (FaultException e)
                 { throw new COMException(e.Message); }
